@@ -31,9 +31,8 @@ namespace KNmRticoWCFHost
 
         public static void Main(string[] args)
         {
-            string port = args.Length > 0 ? args[0] : "8523";
-            Start(port);
-            Console.WriteLine("KNmRticoWCF en net.tcp://localhost:" + port + "/IKNmRticoWCF");
+            ServiceHost host = Start(args.Length > 0 ? args[0] : "8523");
+            Console.WriteLine("KNmRticoWCF en " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 

@@ -49,16 +49,15 @@ namespace KNmRticoBD
 
         /// <summary>
         /// Rebuilds the channel and logs in again with the saved arguments; runs only from catch
-        /// blocks, before a single retry. The retry that follows is not guarded, so a second
-        /// failure reaches the COM client as the raw .NET exception.
+        /// blocks, before a single retry or before a timeout is reported. The retry that follows is
+        /// not guarded, so a second failure reaches the COM client as the raw .NET exception.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
             int res = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            // A result of 1 is treated as a failed login. ProgramLogin returns 0 when the login
-            // itself hits a communication error or timeout, so that case passes here and the retry
-            // runs on the new channel.
+            // A result of 1 is treated as a failed login. ProgramLogin also returns 1 when the login
+            // itself hits a communication error or timeout, so no retry runs without a session.
             if (res == 1)
                 throw new COMException(g_Txterror);
         }
@@ -67,15 +66,19 @@ namespace KNmRticoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;            
-            // Replaces the channel reference without closing the previous one.
+            // Replaces the channel and aborts the previous one, which may be faulted, so that its
+            // connection is released.
+            IKNmRticoWCF anterior = com;
             com = new ServiceWrapper<IKNmRticoWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
 
         #region IAppServer Members
 
         /// <summary>
-        /// Retries once after a communication error or timeout. A retry can send the same Delta to
-        /// the service a second time.
+        /// Retries once after a communication error. After a timeout the service may already have
+        /// applied the Delta, so it logs in again but does not send it a second time.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -107,16 +110,10 @@ namespace KNmRticoBD
                     return resp;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException TimeEx)
             {
                 InicializaServer();
-                object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (resp == null) {
-                    return DBNull.Value;
-                } else {
-                    return resp;
-                }
+                throw new COMException(TimeEx.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -356,14 +353,14 @@ namespace KNmRticoBD
             {
                 p_data_out = 0;
                 p_txtError = CommEx.Message;
-                return 0;
+                return 1;
                 
             }
             catch (TimeoutException TimeEx)
             {
                 p_data_out = 0;
                 p_txtError = TimeEx.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {
@@ -543,8 +540,9 @@ namespace KNmRticoBD
             }
         }
         /// <summary>
-        /// Like AS_ApplyUpdates, a communication error or timeout leads to one retry after a fresh
-        /// login. The retry can run the same SQL a second time.
+        /// Like AS_ApplyUpdates, a communication error leads to one retry after a fresh login. After
+        /// a timeout the service may already have run the SQL, so it logs in again but does not run
+        /// it a second time.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -571,15 +569,10 @@ namespace KNmRticoBD
                 pDataOUT = lpDataOUT;
                 return i_Res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException TimeEx)
             {
                 InicializaServer();
-                object[] lpDataIN = (object[])pDataIN;
-                object[] lpDataOUT;
-
-                int i_Res = com.EjecutarSQL(lpDataIN, out lpDataOUT, out pStError);
-                pDataOUT = lpDataOUT;
-                return i_Res;
+                throw new COMException(TimeEx.GetType().FullName + "  " + Message);
             }
             catch (Exception Ex)
             {

@@ -155,8 +155,12 @@ namespace KNmRticoBD.Tests
             Assert.Contains("Sesion no iniciada", error.Message);
         }
 
+        /// <summary>
+        /// Under Mono a session dropped by a restart reaches the client as a TimeoutException: each
+        /// call logs in again, AS_GetRecords retries, and the writes are not sent a second time.
+        /// </summary>
         [Fact]
-        public void SesionCaida_EjecutarSQLYAS_GetRecordsEntranDeNuevoYReintentan()
+        public void SesionCaida_EntranDeNuevoYSoloAS_GetRecordsReintenta()
         {
             KNmRtico rtico = Entrar("reintento");
             object owner = null;
@@ -164,9 +168,13 @@ namespace KNmRticoBD.Tests
 
             servidor.Reiniciar();
             int inicio = KNmRticoWCF.Recibido.Count;
+            Assert.Throws<COMException>(() => rtico.EjecutarSQL(new object[] { "select 2" }, out _, out _));
+            Assert.Equal(new[] { "ProgramLogin(reintento, clave)" }, RecibidoDesde(inicio));
             Assert.Equal(0, rtico.EjecutarSQL(new object[] { "select 2" }, out object datos, out _));
             Assert.Equal(new object[] { "select 2" }, (object[])datos);
-            Assert.Equal(new[] { "ProgramLogin(reintento, clave)", "EjecutarSQL(select 2)" }, RecibidoDesde(inicio));
+
+            servidor.Reiniciar();
+            Assert.Throws<COMException>(() => rtico.AS_ApplyUpdates("reintento", new byte[] { 8 }, 0, out _, ref owner));
 
             servidor.Reiniciar();
             inicio = KNmRticoWCF.Recibido.Count;

@@ -30,11 +30,11 @@ namespace KNmRticoBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// g_valueA and g_valueB are kept so InicializaServer can rebuild the channel with the same
+        /// g_servidor and g_puerto are kept so InicializaServer can rebuild the channel with the same
         /// arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// Appended after the exception type name for timeout and communication failures, instead
         /// of the underlying message.
@@ -54,7 +54,7 @@ namespace KNmRticoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int res = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // A result of 1 is treated as a failed login. ProgramLogin also returns 1 when the login
             // itself hits a communication error or timeout, so no retry runs without a session.
@@ -62,14 +62,14 @@ namespace KNmRticoBD
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;            
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;            
             // Replaces the channel and aborts the previous one, which may be faulted, so that its
             // connection is released.
             IKNmRticoWCF anterior = com;
-            com = new ServiceWrapper<IKNmRticoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmRticoWCF>(pStServidor, pStPuerto).Channel;
             if (anterior != null)
                 ((IClientChannel)anterior).Abort();
         }

@@ -136,9 +136,7 @@ namespace KNmRticoBD
             if (Params is DBNull) Params = "";
             object[] tParams;
 
-            // The DBNull test is always true at this point, because DBNull was already replaced on
-            // the line above.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 tParams = (object[])Params;
             }

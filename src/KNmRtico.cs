@@ -373,7 +373,7 @@ namespace KNmRticoBD
         public Int32 Generic(object pDataIN, out object pDataOUT)
         {
             object[] lpDataIN;
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
             {
               lpDataIN = new object[1];
               lpDataIN[0] = "";
@@ -492,8 +492,7 @@ namespace KNmRticoBD
             {
                 object[] lpDataIN= (object[])pDataIN;
 
-                int res = com.GenerarRMT(lpDataIN);
-                return res;
+                return com.GenerarRMT(lpDataIN);
             }
             catch (FaultException FaultEx)
             {
